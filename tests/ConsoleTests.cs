@@ -25,6 +25,8 @@ namespace Bramezo.Trip.TripSystem.Tests
 			Directory.CreateDirectory( scm );
 			Directory.CreateDirectory( Path.Combine( home, "bin" ) );
 			File.WriteAllText( Path.Combine( home, "bin/tripd.exe" ), "" );
+			// The window's calls read it from this process; the tsvcctl runs inherit it.
+			Environment.SetEnvironmentVariable( "SCM_DIR", scm );
 		}
 
 		[TearDown]
@@ -44,7 +46,6 @@ namespace Bramezo.Trip.TripSystem.Tests
 			psi.UseShellExecute = false;
 			psi.RedirectStandardInput = true;
 			psi.RedirectStandardOutput = true;
-			psi.EnvironmentVariables["SCM_DIR"] = scm;
 			psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine( root, "reg" );
 			using( Process p = Process.Start( psi ) )
 			{
@@ -54,7 +55,6 @@ namespace Bramezo.Trip.TripSystem.Tests
 				return p.ExitCode;
 			}
 		}
-
 	}
 
 	[TestFixture]

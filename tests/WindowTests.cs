@@ -27,7 +27,6 @@ namespace Bramezo.Trip.TripSystem.Tests
 		[Test]
 		public void ButtonsActOnEachService()
 		{
-			Environment.SetEnvironmentVariable( "SCM_DIR", scm );
 			using( form = new ServiceControlForm( home + "\\" ) )
 			{
 				form.Show();
@@ -63,7 +62,6 @@ namespace Bramezo.Trip.TripSystem.Tests
 		[Test]
 		public void InstallOfAServiceInstalledBehindTheWindowFails()
 		{
-			Environment.SetEnvironmentVariable( "SCM_DIR", scm );
 			using( form = new ServiceControlForm( home + "\\" ) )
 			{
 				form.Show();
