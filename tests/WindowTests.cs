@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 using NUnit.Framework;
 using Bramezo.Trip.TripSystem.ServiceControl;
@@ -70,6 +71,24 @@ namespace Bramezo.Trip.TripSystem.Tests
 				Assert.AreEqual( "ERROR: The specified service already exists.", Status );
 				Assert.AreEqual( "The tripd service is not installed", Find<Label>( "lblTripd" ).Text );
 				Assert.AreEqual( "Install", Find<Button>( "btnTripdInstall" ).Text );
+			}
+		}
+
+		[Test]
+		public void ReinstallOfAServiceInstalledAtLoadKeepsItsDefinition()
+		{
+			Run( "--console", "--home=" + home, "--install", "tripd" );
+			Run( "--console", "--home=" + home, "--install", "tripnetd" );
+			using( form = new ServiceControlForm( home + "\\" ) )
+			{
+				form.Show();
+				foreach( string row in new string[] { "Tripd", "Tripnetd" } )
+				{
+					Find<Button>( "btn" + row + "Install" ).PerformClick();
+					Find<Button>( "btn" + row + "Install" ).PerformClick();
+					string[] record = File.ReadAllLines( Path.Combine( scm, row.ToLower() ) );
+					Assert.AreEqual( home + "\\bin\\" + row.ToLower() + ".exe", record[1] );
+				}
 			}
 		}
 	}

@@ -446,13 +446,13 @@ namespace Bramezo.Trip.TripSystem.Install
 					}
 					if( stop )
 					{
-						Console.WriteLine("Service {0} stopped", service);
 						service2.Stop();
+						Console.WriteLine("Service {0} stopped", service);
 					}
 					if( uninstall )
 					{
-						Console.WriteLine("Service {0} uninstalled", service);
 						service2.Uninstall();
+						Console.WriteLine("Service {0} uninstalled", service);
 					}
 					// Read after all other actions, so it reflects their outcome.
 					if( status )

@@ -132,27 +132,19 @@ namespace Bramezo.Trip.TripSystem.ServiceControl
 		}
 
 		/// <summary>
-		/// An installed service is opened by name only. Otherwise it is prepared with binary path,
-		/// display name and description so the Install button can register it.
+		/// Each service is prepared with binary path, display name and description whether or not it
+		/// is installed, so the Install button can register it after an Uninstall too.
 		/// </summary>
 		private void ServiceControlForm_Load( object sender, EventArgs e )
 		{
-			svcTripd = new Win32Service( "Tripd" );
-			if( !svcTripd.IsInstalled )
-			{
-				svcTripd = new Win32Service("Tripd",
-					installdir + "bin\\tripd.exe",
-					"Trip Daemon",
-					"TRIPsystem service that controls batch job execution, locks and user concurrency" );
-			}
-			svcTripnetd = new Win32Service( "tripnetd" );
-			if( !svcTripnetd.IsInstalled )
-			{
-				svcTripnetd = new Win32Service("tripnetd",
-					installdir + "bin\\tripnetd.exe",
-					"Tripnet Daemon",
-					"TRIPsystem network service" );
-			}
+			svcTripd = new Win32Service("Tripd",
+				installdir + "bin\\tripd.exe",
+				"Trip Daemon",
+				"TRIPsystem service that controls batch job execution, locks and user concurrency" );
+			svcTripnetd = new Win32Service("tripnetd",
+				installdir + "bin\\tripnetd.exe",
+				"Tripnet Daemon",
+				"TRIPsystem network service" );
 			ToggleStatus();
 		}
 
