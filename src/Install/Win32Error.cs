@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace Bramezo.Trip.TripSystem.Install
 {
-	#region Win32Service
+	#region Win32Error
 	/// <summary>
 	/// Turns a Win32 error code into the system's message text.
 	/// </summary>
@@ -28,8 +28,7 @@ namespace Bramezo.Trip.TripSystem.Install
 		{
 			// Must be read right after the failing P/Invoke declared with SetLastError, before
 			// another call can overwrite it.
-			int err = Marshal.GetLastWin32Error();
-			return GetLastMessage( err );
+			return GetLastMessage( Marshal.GetLastWin32Error() );
 		}
 
 		public static string GetLastMessage( int nLastError )
@@ -46,15 +45,14 @@ namespace Bramezo.Trip.TripSystem.Install
 			// Zero means no text could be produced; callers then get null.
 			if( dwFormatResult == 0 )
 			{
-				int nError = Marshal.GetLastWin32Error();
 				return null;
 			}
 
 			string sMessage = Marshal.PtrToStringAnsi(lpMessageBuffer);
-			lpMessageBuffer = LocalFree(lpMessageBuffer);
+			LocalFree(lpMessageBuffer);
 
 			return sMessage;
 		}
 	}
-	#endregion Win32Service
+	#endregion Win32Error
 }
