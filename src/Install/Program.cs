@@ -342,8 +342,6 @@ namespace Bramezo.Trip.TripSystem.Install
 			// always 0 here.
 			if( !CONSOLEMODE )
 			{
-				Process p = Process.GetCurrentProcess();
-				IntPtr h = p.MainWindowHandle;
 				ShowWindow( Process.GetCurrentProcess().MainWindowHandle, 0 );
 
 				ServiceControlForm svcForm = new ServiceControlForm( installdir );
