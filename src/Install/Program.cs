@@ -165,16 +165,16 @@ namespace Bramezo.Trip.TripSystem.Install
 			bool status = false;
 			// Starts true and becomes false once --is-installer is seen. In that mode arguments
 			// are echoed and no pause is made.
-			bool is_installer = true;
+			bool interactive = true;
 
 			//if we should use console
-			for( int i=0; is_installer && i < args.Length - 1; i++ )
+			for( int i=0; interactive && i < args.Length - 1; i++ )
 			{
 				// The last argument is always the service name, so only earlier ones are scanned.
 				// Scanning stops after --is-installer.
 				if( args[i].Equals("--is-installer") )
 				{
-					is_installer = false;
+					interactive = false;
 					CONSOLEMODE = true;
 				}
 				else if( args[i].Equals("--console") )
@@ -185,7 +185,7 @@ namespace Bramezo.Trip.TripSystem.Install
 
 			if( CONSOLEMODE )
 			{
-				if( !is_installer )
+				if( !interactive )
 				{
 					Console.WriteLine( "tsvcctl" );
 					foreach (string s in args )
@@ -198,7 +198,7 @@ namespace Bramezo.Trip.TripSystem.Install
 				if( args.Length == 0 )
 				{
 					Usage();
-					return WaitForKey( TMG_EXIT_NG, is_installer );
+					return WaitForKey( TMG_EXIT_NG, interactive );
 				}
 
 				if( !args[args.Length - 1].Equals( "tripd", StringComparison.CurrentCultureIgnoreCase ) &&
@@ -207,7 +207,7 @@ namespace Bramezo.Trip.TripSystem.Install
 					Console.WriteLine( "ERROR: Invalid service name \"" + args[args.Length - 1] + "\"" );
 					Console.WriteLine();
 					Usage();
-					return WaitForKey( TMG_EXIT_NG, is_installer );
+					return WaitForKey( TMG_EXIT_NG, interactive );
 				}
 
 				// Matched case-insensitively above. Lower-casing lets later code compare with
@@ -226,7 +226,7 @@ namespace Bramezo.Trip.TripSystem.Install
 					// Clearing CONSOLEMODE makes WaitForKey return without pausing.
 					CONSOLEMODE = false;
 					Usage();
-					return WaitForKey( TMG_EXIT_OK, is_installer );
+					return WaitForKey( TMG_EXIT_OK, interactive );
 				}
 				else if( arg.StartsWith( "--home=" ) )
 				{
@@ -263,7 +263,7 @@ namespace Bramezo.Trip.TripSystem.Install
 					Console.WriteLine( "ERROR: Invalid argument \"" + args[i] + "\"" );
 					Console.WriteLine();
 					Usage();
-					return WaitForKey( TMG_EXIT_NG, is_installer );
+					return WaitForKey( TMG_EXIT_NG, interactive );
 					
 				}
 			}
@@ -271,7 +271,7 @@ namespace Bramezo.Trip.TripSystem.Install
 			// When --home is given and valid, the registry is never read.
 			if( installdir != null && !VerifyInstallDir( installdir, true ) )
 			{
-				return WaitForKey( TMG_EXIT_NG, is_installer );	//error messages have been output by VerifyInstallDir...
+				return WaitForKey( TMG_EXIT_NG, interactive );	//error messages have been output by VerifyInstallDir...
 			}
 
 			//find the installdir if needed
@@ -291,7 +291,7 @@ namespace Bramezo.Trip.TripSystem.Install
 							installdir = rv.ToString();
 						rKey.Close();
 					}
-					else if( !is_installer )
+					else if( !interactive )
 					{
 						Process pWhoami = Process.GetCurrentProcess();
 						FileInfo fi = new FileInfo(pWhoami.MainModule.FileName);
@@ -314,7 +314,7 @@ namespace Bramezo.Trip.TripSystem.Install
 			// that names the registry.
 			if( installdir != null && !VerifyInstallDir( installdir, false ) )
 			{
-				return WaitForKey( TMG_EXIT_NG, is_installer );	//error messages have been output by VerifyInstallDir...
+				return WaitForKey( TMG_EXIT_NG, interactive );	//error messages have been output by VerifyInstallDir...
 			}
 
 			if( installdir == null )
@@ -331,7 +331,7 @@ namespace Bramezo.Trip.TripSystem.Install
 					MessageBox.Show("The TRIPsystem installation directory could not be found.",
 						"Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
-				return WaitForKey( TMG_EXIT_NG, is_installer );
+				return WaitForKey( TMG_EXIT_NG, interactive );
 			}
 
 			// Later paths are appended as "bin\\...", so the trailing separator is required.
@@ -362,7 +362,7 @@ namespace Bramezo.Trip.TripSystem.Install
 						Console.WriteLine( "ERROR: Do you wish to install or uninstall? I cannot do both at the same time." );
 						Console.WriteLine();
 						Usage();
-						return WaitForKey( TMG_EXIT_NG, is_installer );
+						return WaitForKey( TMG_EXIT_NG, interactive );
 					}
 				}
 
@@ -373,7 +373,7 @@ namespace Bramezo.Trip.TripSystem.Install
 						Console.WriteLine( "ERROR: Do you wish to start or stop? I cannot do both at the same time." );
 						Console.WriteLine();
 						Usage();
-						return WaitForKey( TMG_EXIT_NG, is_installer );
+						return WaitForKey( TMG_EXIT_NG, interactive );
 					}
 				}
 
@@ -392,7 +392,7 @@ namespace Bramezo.Trip.TripSystem.Install
 				}
 
 				// MMC windows are closed only in --is-installer mode.
-				if( !is_installer && CONSOLEMODE )
+				if( !interactive && CONSOLEMODE )
 				{
 					CloseMMC();
 				}
@@ -401,19 +401,19 @@ namespace Bramezo.Trip.TripSystem.Install
 				{
 					// Install needs the full definition. Every other action opens the service by
 					// name.
-					Win32Service service2 = null;
+					Win32Service svc = null;
 					if( install )
 					{
 						if( service.Equals( "tripd" ) )
 						{
-							service2 = new Win32Service("Tripd",
+							svc = new Win32Service("Tripd",
 								installdir + "bin\\tripd.exe",
 								"Trip Daemon",
 								"TRIPsystem service that controls batch job execution, locks and user concurrency");
 						}
 						else
 						{
-							service2 = new Win32Service("tripnetd",
+							svc = new Win32Service("tripnetd",
 								installdir + "bin\\tripnetd.exe",
 								"Tripnet Daemon",
 								"TRIPsystem network service");
@@ -421,14 +421,14 @@ namespace Bramezo.Trip.TripSystem.Install
 					}
 					else
 					{
-						service2 = new Win32Service( service );
+						svc = new Win32Service( service );
 					}
 
 					// Actions run in the order install, start, stop, uninstall, status, so
 					// --install --start installs and then starts.
 					if( install )
 					{
-						service2.Install();
+						svc.Install();
 						Console.WriteLine("Service {0} installed", service);
 					}
 					if( start )
@@ -439,23 +439,23 @@ namespace Bramezo.Trip.TripSystem.Install
 							// it.
 							Thread.Sleep(1000);
 						}
-						service2.Start();
+						svc.Start();
 						Console.WriteLine("Service {0} started", service);
 					}
 					if( stop )
 					{
-						service2.Stop();
+						svc.Stop();
 						Console.WriteLine("Service {0} stopped", service);
 					}
 					if( uninstall )
 					{
-						service2.Uninstall();
+						svc.Uninstall();
 						Console.WriteLine("Service {0} uninstalled", service);
 					}
 					// Read after all other actions, so it reflects their outcome.
 					if( status )
 					{
-						Console.WriteLine("Service {0} is {1}installed and is {2}running.", service, (service2.IsInstalled)?"":"not ", (service2.IsRunning)?"":"not ");
+						Console.WriteLine("Service {0} is {1}installed and is {2}running.", service, (svc.IsInstalled)?"":"not ", (svc.IsRunning)?"":"not ");
 					}
 				}
 				catch( Exception ex )
@@ -466,9 +466,9 @@ namespace Bramezo.Trip.TripSystem.Install
 					Console.WriteLine("MESSAGE: " + ex.Message);
 					Console.WriteLine("STACKTRACE:");
 					Console.WriteLine(ex.StackTrace);
-					return WaitForKey( TMG_EXIT_NG, is_installer );
+					return WaitForKey( TMG_EXIT_NG, interactive );
 				}
-				return WaitForKey( TMG_EXIT_OK, is_installer );
+				return WaitForKey( TMG_EXIT_OK, interactive );
 			}
 		}
 	}
